@@ -1,0 +1,254 @@
+using System;
+
+
+using System.Diagnostics;
+
+
+using System.Windows.Forms;
+
+
+using System.ComponentModel;
+
+
+using System.IO;
+
+
+
+internal partial class ThreadProc
+{
+
+	/// <summary>
+	/// Each step stores its error text in e.Result before running, so a failure leaves the text of
+	/// the failing step. Progress IDs match GetStatusString.
+	/// </summary>
+	public static bool ImageTransProc(BackgroundWorker pThread, DoWorkEventArgs e)
+	{
+
+		PhotoData pData = null;
+		CommBase pUart = null;
+
+		int i;
+
+		uint u32Addr;
+		bool bRet = false;
+		bool bAbort = false;
+
+		Exception exp = null;
+		Exception exp2 = null;
+
+
+		byte[] aryRGB = null;
+
+		string str = null;
+		string Path = null;
+
+
+
+		pData = new PhotoData();
+
+		try {
+
+			pData.Load();
+
+			pUart = GetCommInterface(pData.strComPortName, pData.bUsb);
+			e.Result = "シリアルポートOPENエラー";
+
+			pThread.ReportProgress(1);
+
+
+			if (!pUart.Initialize(pData)) {
+				bAbort = true;
+			} else {
+				e.Result = "シリアル接続エラー";
+				pThread.ReportProgress(2);
+
+				if (!pUart.CommandView(false)) {
+					bAbort = true;
+				} else {
+					e.Result = "フラッシュ消去エラー";
+					pThread.ReportProgress(3);
+
+					if (!pUart.CommandFlashClear()) {
+						bAbort = true;
+					} else {
+						// Counted once the erase succeeds, whether or not the write then
+						// completes.
+						pData.nTransCount = pData.nTransCount + 1;
+						pData.Save();
+
+						e.Result = "画像作成エラー";
+						pThread.ReportProgress(4);
+						Path = PhotoData.GetApplicationPath() + "..\\FrameImage" + "\\" + pData.strFrameName + ".bmp";
+						str = pData.strImageFilePath + "\\" + pData.strImageName;
+
+						aryRGB = ImageCtrl.GetImageRawData(Path, str, pData.nRotateIndex, pData.bCenter, pData.bFit);
+
+						if (pThread.CancellationPending) {
+							e.Cancel = true;
+						} else {
+							e.Result = "画像転送エラー";
+
+							pThread.ReportProgress(5);
+
+							u32Addr = 0x00080000;
+
+							// 49 chunks of 8192 bytes from 0x80000; the last starts at 0xE0000.
+							// Progress runs 6 to 54.
+							for (i = 0; i <= 48; i++) {
+								if (!pUart.CommandFlashWrite(u32Addr, aryRGB, i * 8192, 8192)) {
+									bAbort = true;
+									break;
+								}
+								if (pThread.CancellationPending) {
+									e.Cancel = true;
+									break;
+								}
+								u32Addr = u32Addr + 8192;
+								pThread.ReportProgress(i + 6);
+							}
+
+							// i passes 48 only when no chunk broke the loop.
+							if (i > 48) {
+								bRet = true;
+							}
+						}
+					}
+				}
+			}
+		} catch (Exception Exp) {
+			exp = Exp;
+			Trace.WriteLine(exp.ToString());
+		}
+
+		// Only a command returning false sets bAbort. After cancellation or an exception, the
+		// display is still switched back on.
+		if (!bAbort) {
+			try {
+				e.Result = "液晶開始書き込みエラー";
+				pThread.ReportProgress(54);
+				if (pUart.CommandView(true)) {
+
+					pThread.ReportProgress(54);
+
+					pThread.ReportProgress(55);
+
+					// A cancelled run keeps the error text set above instead of the success text.
+					if (!e.Cancel) {
+						e.Result = "正常終了";
+					}
+				}
+
+			} catch (Exception Exp2) {
+				exp2 = Exp2;
+				Trace.WriteLine(exp2.ToString());
+			}
+		}
+
+		pUart.MyExit();
+
+		return bRet;
+
+	}
+
+
+
+	public static void ViewCtrlProc(bool bView)
+	{
+		PhotoData pData = null;
+		CommBase pUart = null;
+		bool bRet = false;
+
+		pData = new PhotoData();
+
+		pData.Load();
+
+		pUart = GetCommInterface(pData.strComPortName, pData.bUsb);
+
+
+		if (pUart.Initialize(pData)) {
+			if (pUart.CommandView(bView)) {
+				bRet = true;
+			}
+		}
+
+
+		pUart.MyExit();
+
+	}
+
+	public static string GetStatusString(int nID)
+	{
+
+		string str = null;
+		str = "不明";
+
+		if (nID == 0) {
+			str = "画像転送処理開始";
+		} else if (nID == 1) {
+			str = "通信初期化";
+		} else if (nID == 2) {
+			str = "液晶表示停止";
+		} else if (nID == 3) {
+			str = "フラッシュ消去";
+		} else if (nID == 4) {
+			str = "転送用画像作成";
+		} else if (nID == 5) {
+			str = "画像転送中";
+		} else if (nID == 54) {
+			str = "液晶表示開始";
+		} else if (nID == 55) {
+			str = "転送正常終了";
+		} else {
+			// IDs 6 to 53 share the transfer text.
+			str = "画像転送中";
+		}
+
+		return str;
+	}
+
+
+	public static bool CreateImageFile(string strFullPathName, byte[] aryRGB)
+	{
+		int addr;
+
+		StreamWriter oSw = null;
+		bool bRet = false;
+		Exception exp = null;
+
+		try {
+
+			oSw = new StreamWriter(strFullPathName);
+
+			oSw.Write("S00600004450461F" + "\r\n");
+
+			// 25088 lines of 16 bytes, each addressed 1572864 above its offset in aryRGB.
+			for (addr = 0; addr <= 401408 - 1; addr += 16) {
+				OutData(oSw, (uint)(addr + 1572864), aryRGB, (uint)addr, 16);
+			}
+
+			oSw.Write("S804000000FB" + "\r\n");
+			oSw.Close();
+			bRet = true;
+
+		} catch (Exception Exp) {
+			exp = Exp;
+			Trace.WriteLine(exp.ToString());
+		}
+
+		return bRet;
+
+	}
+
+
+	private static CommBase GetCommInterface(string strComm, bool bUsb)
+	{
+			CommBase ret = null;
+		if (bUsb) {
+			ret = new CommUsb();
+		} else {
+			ret = new CommUart();
+		}
+		return ret;
+	}
+
+}

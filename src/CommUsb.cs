@@ -123,6 +123,58 @@ internal partial class CommUsb : CommBase, IDisposable
 	}
 
 
+	/// <summary>
+	/// 'F','W','R','T' and the address, most significant byte first, then the data as a second
+	/// write. True means only that both writes succeeded.
+	/// </summary>
+	public virtual bool CommandFlashWrite(uint nAddr, byte[] pArray, int offset, int size)
+	{
+
+		byte[] WriteBuf = null;
+		bool bRet = false;
+
+		WriteBuf = new byte[8];
+		WriteBuf[0] = 0x46;
+		WriteBuf[1] = 0x57;
+		WriteBuf[2] = 0x52;
+		WriteBuf[3] = 0x54;
+		WriteBuf[4] = (byte)(nAddr >> 24);
+		WriteBuf[5] = (byte)(nAddr >> 16);
+		WriteBuf[6] = (byte)(nAddr >> 8);
+		WriteBuf[7] = (byte)(nAddr >> 0);
+
+		if (Write(WriteBuf, 0, WriteBuf.Length)
+			&& Write(pArray, offset, size)) {
+			bRet = true;
+		}
+
+		return bRet;
+
+	}
+
+	/// <summary>
+	/// True only when every byte of pArray[offset .. offset + size) reached the pipe.
+	/// </summary>
+	public virtual bool Write(byte[] pArray, int offset, int size)
+	{
+
+		byte[] WriteBuf = null;
+		uint u32Written = 0;
+		bool bRet = false;
+
+		WriteBuf = new byte[size];
+		Buffer.BlockCopy(pArray, offset, WriteBuf, 0, size);
+
+		if (UsbNativeMethods.WriteFile(this.m_hPipe, WriteBuf, (uint)size, out u32Written, IntPtr.Zero)
+			&& u32Written == size) {
+			bRet = true;
+		}
+
+		return bRet;
+
+	}
+
+
 	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing) {
@@ -153,5 +205,9 @@ internal static class UsbNativeMethods
 	[DllImport("kernel32.dll", SetLastError = true)]
 	[return: MarshalAs(UnmanagedType.Bool)]
 	public static extern bool CloseHandle(IntPtr hObject);
+
+	[DllImport("kernel32.dll", SetLastError = true)]
+	[return: MarshalAs(UnmanagedType.Bool)]
+	public static extern bool WriteFile(IntPtr hFile, byte[] lpBuffer, uint nNumberOfBytesToWrite, out uint lpNumberOfBytesWritten, IntPtr lpOverlapped);
 
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Drawing;
 
@@ -28,6 +29,57 @@ internal partial class ImageCtrl
 			strArray.SetValue(Path.GetFileName(strFileArrayBMP[i]), strFileArrayJPG.Length + i);
 		}
 
+
+	}
+
+
+	/// <summary>
+	/// The 484 × 276 picture: on black, the image rotated clockwise by nRotateIndex × 90°, fitted
+	/// keeping its aspect ratio when bFit, centred when bCenter, then the frame over it without
+	/// its transparent colour (the bottom-left pixel's).
+	/// </summary>
+	public static Bitmap GetDrawImage(string strFrameFileName, string strImageFileName, int nRotateIndex, bool bCenter, bool bFit)
+	{
+
+		int nWidth, nHeight;
+		float fScale;
+		Bitmap bmpDraw = null;
+		Bitmap bmpImage = null;
+		Bitmap bmpFrame = null;
+		Graphics g = null;
+
+		// Read through a stream: GDI+ does not map the backslashes of these paths.
+		bmpImage = new Bitmap(new MemoryStream(File.ReadAllBytes(strImageFileName)));
+		// A 32-bit copy of the frame: libgdiplus keys no colour out of a bitmap as it was read.
+		bmpFrame = new Bitmap(Image.FromStream(new MemoryStream(File.ReadAllBytes(strFrameFileName))));
+		bmpImage.RotateFlip((RotateFlipType)nRotateIndex);
+
+		nWidth = bmpImage.Width;
+		nHeight = bmpImage.Height;
+		if (bFit) {
+			fScale = Math.Min(484f / nWidth, 276f / nHeight);
+			nWidth = (int)(nWidth * fScale);
+			nHeight = (int)(nHeight * fScale);
+		}
+
+		bmpDraw = new Bitmap(484, 276);
+		g = Graphics.FromImage(bmpDraw);
+		g.Clear(Color.Black);
+		if (bCenter) {
+			g.DrawImage(bmpImage, (484 - nWidth) / 2, (276 - nHeight) / 2, nWidth, nHeight);
+		} else {
+			g.DrawImage(bmpImage, 0, 0, nWidth, nHeight);
+		}
+
+		// The bottom-left pixel's colour, as .NET's MakeTransparent() takes it (Mono's takes the top-left).
+		bmpFrame.MakeTransparent(bmpFrame.GetPixel(0, bmpFrame.Height - 1));
+		g.DrawImage(bmpFrame, 0, 0, 484, 276);
+
+		g.Dispose();
+		bmpImage.Dispose();
+		bmpFrame.Dispose();
+
+		return bmpDraw;
 
 	}
 

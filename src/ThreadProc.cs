@@ -240,6 +240,28 @@ internal partial class ThreadProc
 	}
 
 
+	/// <summary>
+	/// One S2 line: count, 24-bit address, the data and the ones' complement of the low byte of
+	/// their sum.
+	/// </summary>
+	private static void OutData(StreamWriter oSw, uint addr, byte[] data, uint offset, int count)
+	{
+		int i;
+		int nSum;
+		string str = null;
+
+		nSum = (count + 4) + (int)((addr >> 16) & 0xFF) + (int)((addr >> 8) & 0xFF) + (int)(addr & 0xFF);
+		str = "S2" + (count + 4).ToString("X2") + (addr & 0xFFFFFF).ToString("X6");
+
+		for (i = 0; i <= count - 1; i++) {
+			str += data[offset + i].ToString("X2");
+			nSum += data[offset + i];
+		}
+
+		oSw.Write(str + ((byte)~nSum).ToString("X2") + "\r\n");
+	}
+
+
 	private static CommBase GetCommInterface(string strComm, bool bUsb)
 	{
 			CommBase ret = null;

@@ -52,7 +52,7 @@ internal partial class CommUsb : CommBase, IDisposable
 	{
 
 		// The pipe is closed before the device handle it came from.
-		if (this.m_hPipe != IntPtr.Zero) {
+		if (INVALID_HANDLE_VALUE != this.m_hPipe) {
 			UsbNativeMethods.CloseHandle(this.m_hPipe);
 			this.m_hPipe = INVALID_HANDLE_VALUE;
 		}

@@ -46,12 +46,15 @@ internal partial class ImageCtrl
 		Bitmap bmpDraw = null;
 		Bitmap bmpImage = null;
 		Bitmap bmpFrame = null;
+		Image imgFrameFile = null;
 		Graphics g = null;
 
 		// Read through a stream: GDI+ does not map the backslashes of these paths.
 		bmpImage = new Bitmap(new MemoryStream(File.ReadAllBytes(strImageFileName)));
 		// A 32-bit copy of the frame: libgdiplus keys no colour out of a bitmap as it was read.
-		bmpFrame = new Bitmap(Image.FromStream(new MemoryStream(File.ReadAllBytes(strFrameFileName))));
+		imgFrameFile = Image.FromStream(new MemoryStream(File.ReadAllBytes(strFrameFileName)));
+		bmpFrame = new Bitmap(imgFrameFile);
+		imgFrameFile.Dispose();
 		bmpImage.RotateFlip((RotateFlipType)nRotateIndex);
 
 		nWidth = bmpImage.Width;
@@ -91,6 +94,7 @@ internal partial class ImageCtrl
 		int x, y;
 		byte[] aryByte = null;
 		Bitmap bmpRaw = null;
+		Bitmap bmpDraw = null;
 
 
 		// 49 × 8192 = 401408 bytes are sent. The 484 × 276 × 3 = 400752 pixel bytes leave 656
@@ -99,7 +103,9 @@ internal partial class ImageCtrl
 		Color pixClr = default(Color);
 
 
-		bmpRaw = new Bitmap(GetDrawImage(strFrameFileName, strImageFileName, nRotateIndex, bCenter, bFit));
+		bmpDraw = GetDrawImage(strFrameFileName, strImageFileName, nRotateIndex, bCenter, bFit);
+		bmpRaw = new Bitmap(bmpDraw);
+		bmpDraw.Dispose();
 
 
 		// GetPixel throws unless the image is at least 484 × 276. Rows are 1452 bytes; pixel (1,1)
@@ -113,6 +119,7 @@ internal partial class ImageCtrl
 				aryByte[y * 484 * 3 + x * 3 + 2] = pixClr.B;
 			}
 		}
+		bmpRaw.Dispose();
 
 
 

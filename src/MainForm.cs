@@ -179,11 +179,17 @@ internal class MainForm : Form
 
 	private void ChoiceChanged(object sender, EventArgs e)
 	{
+		Image imgOld = null;
+
 		if (bLoading) {
 			return;
 		}
 		GetData();
+		imgOld = picPreview.Image;
 		picPreview.Image = null;
+		if (imgOld != null) {
+			imgOld.Dispose();
+		}
 		if (pData.strImageName != "") {
 			try {
 				picPreview.Image = ImageCtrl.GetDrawImage(GetFramePath(), pData.strImageFilePath + "\\" + pData.strImageName, pData.nRotateIndex, pData.bCenter, pData.bFit);

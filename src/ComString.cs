@@ -18,14 +18,14 @@ internal class ComString : IComparer<string>
 		int nNum2 = 0;
 
 		if (str1.Contains("COM")) {
-			nNum2 = System.Convert.ToInt32(str1.Substring(3), 10);
+			nNum1 = System.Convert.ToInt32(str1.Substring(3), 10);
 		}
 		if (str2.Contains("COM")) {
 
-			nNum1 = System.Convert.ToInt32(str2.Substring(3), 10);
+			nNum2 = System.Convert.ToInt32(str2.Substring(3), 10);
 		}
 
-		return nNum2 - nNum1;
+		return nNum1 - nNum2;
 
 
 	}

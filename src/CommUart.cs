@@ -28,7 +28,6 @@ internal class CommUart : CommBase, IDisposable
 	{
 
 		bool bRet = false;
-		Exception ex = null;
 
 		try {
 
@@ -42,8 +41,7 @@ internal class CommUart : CommBase, IDisposable
 
 			bRet = true;
 
-		} catch (Exception Exp) {
-			ex = Exp;
+		} catch (Exception ex) {
 			Trace.WriteLine(ex.ToString());
 		}
 		return bRet;
@@ -170,15 +168,13 @@ internal class CommUart : CommBase, IDisposable
 	{
 
 		bool bRet = false;
-		Exception ex = null;
 
 		try {
 
 			this.pSerialPort.Write(pArray, offset, size);
 			bRet = true;
 
-		} catch (Exception Exp) {
-			ex = Exp;
+		} catch (Exception ex) {
 			Trace.WriteLine(ex.ToString());
 		}
 		return bRet;
@@ -194,7 +190,6 @@ internal class CommUart : CommBase, IDisposable
 	{
 
 		bool bRet = false;
-		Exception ex = null;
 
 		try {
 			this.pSerialPort.ReadTimeout = nTimeOut;
@@ -204,8 +199,7 @@ internal class CommUart : CommBase, IDisposable
 				bRet = true;
 			}
 
-		} catch (Exception Exp) {
-			ex = Exp;
+		} catch (Exception ex) {
 			Trace.WriteLine(ex.ToString());
 		}
 

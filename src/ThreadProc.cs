@@ -33,8 +33,6 @@ internal partial class ThreadProc
 		bool bRet = false;
 		bool bAbort = false;
 
-		Exception exp = null;
-		Exception exp2 = null;
 
 
 		byte[] aryRGB = null;
@@ -115,8 +113,7 @@ internal partial class ThreadProc
 					}
 				}
 			}
-		} catch (Exception Exp) {
-			exp = Exp;
+		} catch (Exception exp) {
 			Trace.WriteLine(exp.ToString());
 		}
 
@@ -138,9 +135,8 @@ internal partial class ThreadProc
 					}
 				}
 
-			} catch (Exception Exp2) {
-				exp2 = Exp2;
-				Trace.WriteLine(exp2.ToString());
+			} catch (Exception exp) {
+				Trace.WriteLine(exp.ToString());
 			}
 		}
 
@@ -213,7 +209,6 @@ internal partial class ThreadProc
 
 		StreamWriter oSw = null;
 		bool bRet = false;
-		Exception exp = null;
 
 		try {
 
@@ -230,8 +225,7 @@ internal partial class ThreadProc
 			oSw.Close();
 			bRet = true;
 
-		} catch (Exception Exp) {
-			exp = Exp;
+		} catch (Exception exp) {
 			Trace.WriteLine(exp.ToString());
 		}
 

@@ -90,8 +90,6 @@ internal class PhotoData
 	{
 
 		RegistryKey hKey = null;
-		ushort u16Tmp;
-		bool bTmp;
 
 		// Every value is stored as a string, flags as "True"/"False", which the Convert calls in
 		// Load parse back.
@@ -105,17 +103,12 @@ internal class PhotoData
 			hKey.SetValue("Time", this.nTime.ToString());
 			hKey.SetValue("TimeCount", this.nTimeCount.ToString());
 			hKey.SetValue("Rotate", this.nRotateIndex.ToString());
-			bTmp = this.bCenter;
-			hKey.SetValue("ImageCenter", bTmp.ToString());
-			bTmp = this.bFit;
-			hKey.SetValue("ImageFit", bTmp.ToString());
-			bTmp = this.bUsb;
-			hKey.SetValue("USB", bTmp.ToString());
+			hKey.SetValue("ImageCenter", this.bCenter.ToString());
+			hKey.SetValue("ImageFit", this.bFit.ToString());
+			hKey.SetValue("USB", this.bUsb.ToString());
 
-			u16Tmp = VenderId;
-			hKey.SetValue("VenderId", u16Tmp.ToString());
-			u16Tmp = ProductId;
-			hKey.SetValue("ProductId", u16Tmp.ToString());
+			hKey.SetValue("VenderId", this.VenderId.ToString());
+			hKey.SetValue("ProductId", this.ProductId.ToString());
 
 			hKey.Close();
 		}
@@ -127,7 +120,6 @@ internal class PhotoData
 	/// </summary>
 	public static string GetApplicationPath()
 	{
-		string path = Application.ExecutablePath.Replace("FR60_PhotoFrame.exe", "");
-		return path;
+		return Application.ExecutablePath.Replace("FR60_PhotoFrame.exe", "");
 	}
 }

@@ -25,7 +25,7 @@ internal partial class ThreadProc
 	{
 
 		PhotoData pData = null;
-		CommBase pUart = null;
+		CommBase pComm = null;
 
 		int i;
 
@@ -37,8 +37,8 @@ internal partial class ThreadProc
 
 		byte[] aryRGB = null;
 
-		string str = null;
-		string Path = null;
+		string strImageFileName = null;
+		string strFrameFileName = null;
 
 
 
@@ -48,25 +48,25 @@ internal partial class ThreadProc
 
 			pData.Load();
 
-			pUart = GetCommInterface(pData.strComPortName, pData.bUsb);
+			pComm = GetCommInterface(pData.strComPortName, pData.bUsb);
 			e.Result = "シリアルポートOPENエラー";
 
 			pThread.ReportProgress(1);
 
 
-			if (!pUart.Initialize(pData)) {
+			if (!pComm.Initialize(pData)) {
 				bAbort = true;
 			} else {
 				e.Result = "シリアル接続エラー";
 				pThread.ReportProgress(2);
 
-				if (!pUart.CommandView(false)) {
+				if (!pComm.CommandView(false)) {
 					bAbort = true;
 				} else {
 					e.Result = "フラッシュ消去エラー";
 					pThread.ReportProgress(3);
 
-					if (!pUart.CommandFlashClear()) {
+					if (!pComm.CommandFlashClear()) {
 						bAbort = true;
 					} else {
 						// Counted once the erase succeeds, whether or not the write then
@@ -76,10 +76,10 @@ internal partial class ThreadProc
 
 						e.Result = "画像作成エラー";
 						pThread.ReportProgress(4);
-						Path = PhotoData.GetApplicationPath() + "..\\FrameImage" + "\\" + pData.strFrameName + ".bmp";
-						str = pData.strImageFilePath + "\\" + pData.strImageName;
+						strFrameFileName = PhotoData.GetApplicationPath() + "..\\FrameImage" + "\\" + pData.strFrameName + ".bmp";
+						strImageFileName = pData.strImageFilePath + "\\" + pData.strImageName;
 
-						aryRGB = ImageCtrl.GetImageRawData(Path, str, pData.nRotateIndex, pData.bCenter, pData.bFit);
+						aryRGB = ImageCtrl.GetImageRawData(strFrameFileName, strImageFileName, pData.nRotateIndex, pData.bCenter, pData.bFit);
 
 						if (pThread.CancellationPending) {
 							e.Cancel = true;
@@ -93,7 +93,7 @@ internal partial class ThreadProc
 							// 49 chunks of 8192 bytes from 0x80000; the last starts at 0xE0000.
 							// Progress runs 6 to 54.
 							for (i = 0; i <= 48; i++) {
-								if (!pUart.CommandFlashWrite(u32Addr, aryRGB, i * 8192, 8192)) {
+								if (!pComm.CommandFlashWrite(u32Addr, aryRGB, i * 8192, 8192)) {
 									bAbort = true;
 									break;
 								}
@@ -123,7 +123,7 @@ internal partial class ThreadProc
 			try {
 				e.Result = "液晶開始書き込みエラー";
 				pThread.ReportProgress(54);
-				if (pUart.CommandView(true)) {
+				if (pComm.CommandView(true)) {
 
 					pThread.ReportProgress(54);
 
@@ -140,7 +140,7 @@ internal partial class ThreadProc
 			}
 		}
 
-		pUart.MyExit();
+		pComm.MyExit();
 
 		return bRet;
 
@@ -151,24 +151,24 @@ internal partial class ThreadProc
 	public static void ViewCtrlProc(bool bView)
 	{
 		PhotoData pData = null;
-		CommBase pUart = null;
+		CommBase pComm = null;
 		bool bRet = false;
 
 		pData = new PhotoData();
 
 		pData.Load();
 
-		pUart = GetCommInterface(pData.strComPortName, pData.bUsb);
+		pComm = GetCommInterface(pData.strComPortName, pData.bUsb);
 
 
-		if (pUart.Initialize(pData)) {
-			if (pUart.CommandView(bView)) {
+		if (pComm.Initialize(pData)) {
+			if (pComm.CommandView(bView)) {
 				bRet = true;
 			}
 		}
 
 
-		pUart.MyExit();
+		pComm.MyExit();
 
 	}
 

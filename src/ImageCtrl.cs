@@ -19,13 +19,13 @@ internal partial class ImageCtrl
 		strFileArrayBMP = Directory.GetFiles(strFilePath, "*.bmp");
 
 
-		strArray = new string[strFileArrayJPG.Length + strFileArrayBMP.Length - 1 + 1];
+		strArray = new string[strFileArrayJPG.Length + strFileArrayBMP.Length];
 
-		for (i = 0; i <= strFileArrayJPG.Length - 1; i++) {
+		for (i = 0; i < strFileArrayJPG.Length; i++) {
 			strArray.SetValue(Path.GetFileName(strFileArrayJPG[i]), i);
 		}
 
-		for (i = 0; i <= strFileArrayBMP.Length - 1; i++) {
+		for (i = 0; i < strFileArrayBMP.Length; i++) {
 			strArray.SetValue(Path.GetFileName(strFileArrayBMP[i]), strFileArrayJPG.Length + i);
 		}
 
@@ -99,7 +99,7 @@ internal partial class ImageCtrl
 
 		// 49 × 8192 = 401408 bytes are sent. The 484 × 276 × 3 = 400752 pixel bytes leave 656
 		// trailing zeros.
-		aryByte = new byte[401408 - 1 + 1];
+		aryByte = new byte[401408];
 		Color pixClr = default(Color);
 
 

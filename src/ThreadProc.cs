@@ -217,7 +217,7 @@ internal partial class ThreadProc
 			oSw.Write("S00600004450461F" + "\r\n");
 
 			// 25088 lines of 16 bytes, each addressed 1572864 above its offset in aryRGB.
-			for (addr = 0; addr <= 401408 - 1; addr += 16) {
+			for (addr = 0; addr < 401408; addr += 16) {
 				OutData(oSw, (uint)(addr + 1572864), aryRGB, (uint)addr, 16);
 			}
 
@@ -247,7 +247,7 @@ internal partial class ThreadProc
 		nSum = (count + 4) + (int)((addr >> 16) & 0xFF) + (int)((addr >> 8) & 0xFF) + (int)(addr & 0xFF);
 		str = "S2" + (count + 4).ToString("X2") + (addr & 0xFFFFFF).ToString("X6");
 
-		for (i = 0; i <= count - 1; i++) {
+		for (i = 0; i < count; i++) {
 			str += data[offset + i].ToString("X2");
 			nSum += data[offset + i];
 		}

@@ -1,8 +1,4 @@
-#region
-
 using System.Runtime.InteropServices;
-
-#endregion
 
 internal interface CommBase
 {
